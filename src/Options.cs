@@ -99,6 +99,12 @@ namespace cer_dialog
         [JsonProperty("autosend-email")]
         public string AutosendEmail { get; set; }
 
+        /// <summary>
+        /// The report server's address. Each file is put at {upload-url}/{report-id}/{file name}.
+        /// </summary>
+        [JsonProperty("upload-url")]
+        public string UploadUrl { get; set; }
+
         [JsonProperty("report-folder")]
         public string ReportFolder { get; set; }
 
