@@ -1,7 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using cer_dialog;
 using cer_dialog.utils;
@@ -63,12 +61,8 @@ namespace tests
             string report = Path.Combine(folder.Root, "userinfo.json");
             File.WriteAllText(report, "{}");
 
-            // Nothing listens on a port that was free a moment ago.
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string deadUrl = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
-            PendingFiles.Prepare(new Options { UploadUrl = deadUrl, ReportID = 1 });
+            // Nothing listens at a free address.
+            PendingFiles.Prepare(new Options { UploadUrl = TestFolder.FreeAddress(), ReportID = 1 });
             Assert.False(await PendingFiles.Send(report));
 
             PendingFiles.Prepare(new Options { UploadUrl = "", ReportID = 1 });

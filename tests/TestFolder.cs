@@ -25,13 +25,22 @@ namespace tests
             Root = Directory.CreateTempSubdirectory("cer_dialog_").FullName;
             Log.Init(Path.Combine(Root, "dialog.log"));
 
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            UploadUrl = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
+            UploadUrl = FreeAddress();
             m_listener.Prefixes.Add(UploadUrl);
             m_listener.Start();
             new Thread(() => ReportServer.Serve(m_listener, Received)) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// An address on 127.0.0.1 at a port that was free a moment ago.
+        /// </summary>
+        public static string FreeAddress()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            return address;
         }
 
         public string Root { get; }
