@@ -15,7 +15,7 @@ namespace tests
         /// <summary>
         /// Reads the options and prepares the files as Main does before it builds MainWindow.
         /// </summary>
-        private static MainWindowModel CreateModel( TestFolder folder, bool requireSend )
+        private static MainWindowModel CreateModel( TestFolder folder, bool requireSend, string uploadUrl )
         {
             string dump = Path.Combine(folder.Root, "crash.dmp");
             File.WriteAllText(dump, "dump bytes");
@@ -24,7 +24,7 @@ namespace tests
                 ["subscription-email"] = "sub@example.com",
                 ["report-id"] = 9,
                 ["report-folder"] = folder.Root,
-                ["upload-url"] = folder.UploadUrl,
+                ["upload-url"] = uploadUrl,
                 ["require-send"] = requireSend,
                 ["files"] = new JArray(dump),
             }.ToString(), out _);
@@ -38,25 +38,33 @@ namespace tests
             return Directory.Exists(received) ? Directory.GetFiles(received).Select(Path.GetFileName).Order().ToArray() : new string[0];
         }
 
-        [Fact]
-        public void SendUploadsTheTypedEmailAndCommentAndShowsTheResult()
+        /// <summary>
+        /// Runs the edit view's Send and waits until the result view stops sending.
+        /// </summary>
+        private static void SendAndWait( MainWindowModel model )
         {
-            using var folder = new TestFolder();
-            MainWindowModel model = CreateModel(folder, false);
             var sendingEnded = new ManualResetEventSlim();
             model.ResultViewModel.PropertyChanged += ( sender, e ) =>
             {
                 if (e.PropertyName == nameof(ResultViewModel.IsSending) && !model.ResultViewModel.IsSending)
                     sendingEnded.Set();
             };
+            model.EditViewModel.SendCommand.Execute(null);
+            Assert.Equal(ChildView.ResultView, model.ChildView);
+            Assert.True(sendingEnded.Wait(10000));
+        }
+
+        [Fact]
+        public void SendUploadsTheTypedEmailAndCommentAndShowsTheResult()
+        {
+            using var folder = new TestFolder();
+            MainWindowModel model = CreateModel(folder, false, folder.UploadUrl);
             Assert.Equal("sub@example.com", model.EditViewModel.Email);
 
             model.EditViewModel.Email = "user@example.com";
             model.EditViewModel.Comment = "clicked save";
-            model.EditViewModel.SendCommand.Execute(null);
+            SendAndWait(model);
 
-            Assert.Equal(ChildView.ResultView, model.ChildView);
-            Assert.True(sendingEnded.Wait(10000));
             Assert.Equal("The report was sent. Thank you.", model.ResultViewModel.Message);
             Assert.Equal(new[] { "crash.dmp", "userinfo.json" }, ReceivedFiles(folder));
             JObject userInfo = JObject.Parse(File.ReadAllText(Path.Combine(folder.Received, "9", "userinfo.json")));
@@ -65,10 +73,21 @@ namespace tests
         }
 
         [Fact]
+        public void FailedSendShowsThatTheReportWasNotSent()
+        {
+            using var folder = new TestFolder();
+            MainWindowModel model = CreateModel(folder, false, TestFolder.FreeAddress());
+
+            SendAndWait(model);
+
+            Assert.Equal("The report could not be sent.", model.ResultViewModel.Message);
+        }
+
+        [Fact]
         public void CloseWhenSendIsRequiredShowsTheNotice()
         {
             using var folder = new TestFolder();
-            MainWindowModel model = CreateModel(folder, true);
+            MainWindowModel model = CreateModel(folder, true, folder.UploadUrl);
             var changed = new List<string>();
             model.PropertyChanged += ( sender, e ) => changed.Add(e.PropertyName);
 
@@ -85,7 +104,7 @@ namespace tests
         public void ClosingWithoutSendingUploadsOnlyTheUsage()
         {
             using var folder = new TestFolder();
-            MainWindowModel model = CreateModel(folder, false);
+            MainWindowModel model = CreateModel(folder, false, folder.UploadUrl);
 
             model.UploadUsageAnalytics();
             PendingFiles.Wait();
