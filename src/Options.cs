@@ -52,10 +52,10 @@ namespace cer_dialog
         public string Theme
         {
             // Case-insensitive, and returned in the casing used in theme file names. For example,
-            // "DARK" gives "Dark" and "Green" gives "Light".
+            // "DARK" gives "Dark", and "Green" or null gives "Light".
             get
             {
-                switch (m_theme.ToLower())
+                switch (m_theme?.ToLower())
                 {
                     case "light": return "Light";
                     case "dark": return "Dark";

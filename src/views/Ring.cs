@@ -9,7 +9,7 @@ namespace cer_dialog.views
 {
     /// <summary>
     /// Plays an animated GIF by animating Source through key frames. Each frame is composited onto
-    /// the previous one beforehand.
+    /// the previous one, after that frame's disposal, beforehand.
     /// </summary>
     public class Ring : Image
     {
@@ -66,14 +66,24 @@ namespace cer_dialog.views
                     // A key frame starts at the sum of earlier delays. Delays of 100 ms and 50 ms
                     // put frames at 0 ms and 100 ms, with a duration of 150 ms.
                     cummulativeTime += frameInfo.Delay;
-                    previousFrame = finalFrame;
-                    previousFrameInfo = frameInfo;
+                    // A frame disposed by RestorePrevious leaves the canvas as it was before it,
+                    // so the next frame is drawn over the earlier composite.
+                    if (frameInfo.Method != FrameInfo.DisposalMethod.RestorePrevious)
+                    {
+                        previousFrame = finalFrame;
+                        previousFrameInfo = frameInfo;
+                    }
                 }
                 m_animation.Duration = cummulativeTime;
                 m_animation.RepeatBehavior = RepeatBehavior.Forever;
 
                 // The first frame shows while the animation is not running.
                 Source = (ImageSource)m_animation.KeyFrames[0].Value;
+                // IsRunning may have been set before the source, when there was nothing to start.
+                if ((bool)GetValue(IsRunningProperty))
+                {
+                    StartAnimation();
+                }
             }
         }
 
@@ -117,9 +127,17 @@ namespace cer_dialog.views
                 if (null != previousFrame)
                 {
                     // The previous composite is stretched over the full canvas before the new
-                    // frame is drawn.
+                    // frame is drawn. RestoreBackground clears the previous frame's area to
+                    // transparent.
                     var rect = new Rect( 0, 0, fullImage.PixelWidth, fullImage.PixelHeight );
+                    Geometry clip = new RectangleGeometry( rect );
+                    if (previousFrameInfo.Method == FrameInfo.DisposalMethod.RestoreBackground)
+                    {
+                        clip = new CombinedGeometry( GeometryCombineMode.Exclude, clip, new RectangleGeometry( previousFrameInfo.Rect ) );
+                    }
+                    dc.PushClip( clip );
                     dc.DrawImage( previousFrame, rect );
+                    dc.Pop();
                 }
                 // The raw frame goes at its own offset and size taken from the metadata.
                 dc.DrawImage( rawFrame, frameInfo.Rect );
