@@ -100,7 +100,7 @@ namespace cer_dialog
                     {
                         // Reading the options deletes the option file.
                         var options = opts.LaunchOptions;
-                        utils.PendingFiles.Prepare(options);
+                        PendingFiles.Prepare(options);
 
                         // A non-empty autosend address skips the dialog entirely. The report is
                         // written and sent straight away.
@@ -172,7 +172,7 @@ namespace cer_dialog
                 string registryKey = @"Software\Classes\Local Settings\Software\Microsoft\Windows\Shell\MuiCache";
                 // The value name is the full path of this executable followed by
                 // ".FriendlyAppName".
-                string friendlyAppNameKey = System.Reflection.Assembly.GetExecutingAssembly().Location + ".FriendlyAppName";
+                string friendlyAppNameKey = Assembly.GetExecutingAssembly().Location + ".FriendlyAppName";
 
                 using (RegistryKey rk = Registry.CurrentUser.OpenSubKey(registryKey, true))
                 {
@@ -182,7 +182,7 @@ namespace cer_dialog
                         {
                             // Exact, case-sensitive match. A path differing only in case is left
                             // in place.
-                            if (keyName.ToString().Equals(friendlyAppNameKey))
+                            if (keyName.Equals(friendlyAppNameKey))
                             {
                                 rk.DeleteValue(keyName);
                             }
