@@ -49,7 +49,7 @@ namespace cer_dialog.views
                 var image = new BitmapImage(value);
                 m_gifDecoder = new GifBitmapDecoder(value, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.Default);
                 m_animation = new ObjectAnimationUsingKeyFrames();
-                TimeSpan cummulativeTime = TimeSpan.Zero;
+                TimeSpan cumulativeTime = TimeSpan.Zero;
                 BitmapSource previousFrame = null;
                 FrameInfo previousFrameInfo = null;
 
@@ -60,12 +60,12 @@ namespace cer_dialog.views
                     // part of the image still show the whole picture.
                     BitmapSource finalFrame = MakeFrame(image, rawFrame, frameInfo, previousFrame, previousFrameInfo);
 
-                    DiscreteObjectKeyFrame keyFrame = new DiscreteObjectKeyFrame(finalFrame, cummulativeTime);
+                    DiscreteObjectKeyFrame keyFrame = new DiscreteObjectKeyFrame(finalFrame, cumulativeTime);
 
                     m_animation.KeyFrames.Add(keyFrame);
                     // A key frame starts at the sum of earlier delays. Delays of 100 ms and 50 ms
                     // put frames at 0 ms and 100 ms, with a duration of 150 ms.
-                    cummulativeTime += frameInfo.Delay;
+                    cumulativeTime += frameInfo.Delay;
                     // A frame disposed by RestorePrevious leaves the canvas as it was before it,
                     // so the next frame is drawn over the earlier composite.
                     if (frameInfo.Method != FrameInfo.DisposalMethod.RestorePrevious)
@@ -74,7 +74,7 @@ namespace cer_dialog.views
                         previousFrameInfo = frameInfo;
                     }
                 }
-                m_animation.Duration = cummulativeTime;
+                m_animation.Duration = cumulativeTime;
                 m_animation.RepeatBehavior = RepeatBehavior.Forever;
 
                 // The first frame shows while the animation is not running.
@@ -103,11 +103,11 @@ namespace cer_dialog.views
         private static void OnImageSourceChanged( DependencyObject obj, DependencyPropertyChangedEventArgs args )
         {
             Ring customImage = obj as Ring;
-            if (customImage == null || !(args.NewValue is BitmapImage sourceImgSource))
+            if (customImage == null || !(args.NewValue is BitmapImage bitmapImage))
             {
                 return;
             }
-            customImage.ImageSource = sourceImgSource.UriSource;
+            customImage.ImageSource = bitmapImage.UriSource;
         }
         private static void OnIsRunningChanged( DependencyObject obj, DependencyPropertyChangedEventArgs args )
         {
